@@ -5,7 +5,6 @@ using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Mapping.Events;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -104,7 +103,7 @@ namespace GarviNo
             get; set;
         }
 
-        public object coords
+        public latLong coords
         {
             get; set;
         }

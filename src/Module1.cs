@@ -50,6 +50,9 @@ namespace GarviNo
                 JObject jsonObject = JObject.Parse(File.ReadAllText(setupFile));
                 Globals.Api_key = jsonObject["Api_key"].ToString();
                 Globals.App_id = jsonObject["App_id"].ToString();
+                // The endpoint Settings saved, when the file holds one.
+                if (jsonObject["customize_endpoint"] != null)
+                    Globals.customize_endpoint = jsonObject["customize_endpoint"].ToString();
             }
             return true;
         }

@@ -1,5 +1,4 @@
 using ArcGIS.Core.CIM;
-using ArcGIS.Core.Data;
 using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Core.Geoprocessing;
@@ -266,7 +265,7 @@ namespace GarviNo
             // Route parts are read only from the first properties entry of the first location of
             // the first result. Each of these lists must be non-empty.
             List<Part> responseLocation = result.results[0].locations[0].properties[0].route.parts;
-            List<string> unreachable = result.results[0].unreachable;
+            List<object> unreachable = result.results[0].unreachable;
             try
             {
                 QueuedTask.Run(() =>

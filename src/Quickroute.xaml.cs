@@ -1,4 +1,3 @@
-using ArcGIS.Core.Data;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Core.Geoprocessing;
 using ArcGIS.Desktop.Framework;
@@ -8,7 +7,6 @@ using ArcGIS.Desktop.Framework.Dialogs;
 using ArcGIS.Desktop.Framework.Threading.Tasks;
 using ArcGIS.Desktop.Internal.Framework;
 using ArcGIS.Desktop.Mapping;
-using ArcGIS.Desktop.Mapping.Events;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -21,7 +19,6 @@ using System.Web;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
 
 namespace GarviNo
 {

@@ -56,6 +56,13 @@ namespace GarviNo
         public Fares fares { get; set; }
     }
     //===================================================================================
+    /// <summary>
+    /// Distance per transport mode; no member is read here.
+    /// </summary>
+    public class DistanceBreakdown
+    {
+    }
+    //===================================================================================
     public class Fares
     {
         /// <summary>
