@@ -38,7 +38,6 @@ namespace GarviNo
                 }
                 var json_coords = deserealizedResult["results"][0]["shapes"][0]["holes"];
 
-                List<List<double[]>> geomlatlng = new List<List<double[]>>();
                 List<List<List<double[]>>> coords = new List<List<List<double[]>>>();
                 // Map, layer and geoprocessing calls must run on the MCT, so the conversion work
                 // runs inside QueuedTask.Run with the progressor shown.
@@ -46,6 +45,7 @@ namespace GarviNo
                 {
                     for (var i = 0; i < json_Geom.Count; i++)
                     {
+                        List<List<double[]>> geomlatlng = new List<List<double[]>>();
                         List<double[]> shell = new List<double[]>();
                         var g = json_Geom[i]["shell"];
                         for (var j = 0; j < g.Count; j++)
@@ -56,15 +56,11 @@ namespace GarviNo
                             shell.Add(array);
                         }
                         geomlatlng.Add(shell);
-                        var h = json_Geom[i]["holes"];
-                        List<double[]> holesCoords = new List<double[]>();
-                        if (h.Count != 0)
+                        // Each hole of the shape follows its shell as an interior ring.
+                        for (var m = 0; m < json_Geom[i]["holes"].Count; m++)
                         {
-                            // Only the first ring in each shape's "holes" list is read, and its
-                            // points are appended to geomlatlng as a separate ring straight after
-                            // that shape's shell. Any second or later hole of the same shape is
-                            // not carried over.
-                            h = deserealizedResult["results"][0]["shapes"][i]["holes"][0];
+                            var h = json_Geom[i]["holes"][m];
+                            List<double[]> holesCoords = new List<double[]>();
                             for (var k = 0; k < h.Count; k++)
                             {
                                 double[] holes_array = new double[2];
@@ -75,13 +71,9 @@ namespace GarviNo
                             }
                             geomlatlng.Add(holesCoords);
                         }
-
+                        // Each shape is its own polygon of the MultiPolygon.
+                        coords.Add(geomlatlng);
                     }
-                    // Every shell and hole ring is wrapped in one outer list, so the MultiPolygon
-                    // holds a single polygon. Its first ring is the outer boundary and each ring
-                    // after it is taken as an interior ring. For example, two shapes with one hole
-                    // each give four rings in one polygon.
-                    coords.Add(geomlatlng);
                     // The GeoJSON text is built by hand around the serialized coordinates. Points
                     // are written as [lng, lat], matching EPSG 4326 with coordinate_order [0, 1].
                     // The stroke and fill properties only travel into the file; the layer symbol

@@ -23,7 +23,6 @@ namespace GarviNo
     class QuickTimeMapTool : MapTool
     {
         private rootclass rootclass;
-        static string result;
 
         public QuickTimeMapTool()
         {
@@ -82,12 +81,13 @@ namespace GarviNo
 
             await QueuedTask.Run(() =>
             {
+                rootclass = new rootclass();
                 string ptlngtest = ((MapPoint)geometry).X.ToString();
                 string ptlattest = ((MapPoint)geometry).Y.ToString();
-                // The raw map X and Y are range-checked as if they were degrees. Points that pass
-                // are projected from Web Mercator (3857) to WGS84 (4326); points that fail are
-                // sent as they stand.
-                if (ValidateLatLng(ptlngtest, ptlattest) == true)
+                // The raw map X and Y are range-checked as if they were degrees. Points that fail
+                // are taken as Web Mercator (3857) metres and projected to WGS84 (4326); points
+                // that pass are sent as they stand.
+                if (ValidateLatLng(ptlngtest, ptlattest) == false)
                 {
                     //define conversion from web mercator to WSG84
                     SpatialReference sr3857 = SpatialReferenceBuilder.CreateSpatialReference(3857);
@@ -172,7 +172,7 @@ namespace GarviNo
                                 }.ToArray()[0],
                         }
                     };
-                string TTresult = PostRequest(string.Format("https://api.fenvivoapp.com/v4/time-map", 3345, "1V34858493"), JsonConvert.SerializeObject(rootclass));
+                string TTresult = PostRequest(string.Format(Globals.customize_endpoint + Globals.Url, 3345, "1V34858493"), JsonConvert.SerializeObject(rootclass));
                 dynamic d = JObject.Parse(TTresult);
                 // A 422 reply carries a description field. It is shown to the user, and no layer
                 // is created for this click.
@@ -189,6 +189,7 @@ namespace GarviNo
 
         private static string PostRequest(string url, string json)
         {
+            string result = null;
             var request = (HttpWebRequest)WebRequest.Create(url);
             request.ContentType = "application/json; charset=utf-8";
             request.Method = "POST";
@@ -232,8 +233,7 @@ namespace GarviNo
                         }
                     }
             }
-            // result is static. When no body is read, the text left by an earlier call is
-            // returned.
+            // Null when no body is read.
             return result;
         }
 

@@ -242,10 +242,8 @@ namespace GarviNo
 
                     GeocodeUtils.UpdateMapOverlay(smp, mapView);
                     GeocodeUtils.UpdateMapOverlay(mp, mapView);
-                    // The destination is placed first and the origin second. LoadResults labels
-                    // index 0 as "source", so loaded XY routes swap the two ends relative to the
-                    // field labels.
-                    routePoint = new List<MapPoint>() { smp, mp };
+                    // The origin is placed first: LoadResults labels index 0 as "source".
+                    routePoint = new List<MapPoint>() { mp, smp };
                     Envelope envelope = mp.Extent;
                     mapView.ZoomTo(envelope, null, false);
                     return routePoint;

@@ -63,22 +63,20 @@ namespace GarviNo
 
         private void DisableHttps(object sender, RoutedEventArgs e)
         {
+            // Only the endpoint's scheme changes; the request paths stay relative to it.
             if (disableHttps.IsChecked== true)
             {
-                Globals.Url = "http://api.fenvivoapp.com/v4/time-map";
-                QTFilterGlobals.Url = "http://api.fenvivoapp.com/v4/time-filter";
-                Globals.Route_Url = "http://api.fenvivoapp.com/v4/routes";
+                customizeEndpoint.Text = customizeEndpoint.Text.Replace("https://", "http://");
 
                 Globals.Disable_https = true;
             }
             else
             {
-                Globals.Url = "https://api.fenvivoapp.com/v4/time-map";
-                QTFilterGlobals.Url = "https://api.fenvivoapp.com/v4/time-filter";
-                Globals.Route_Url = "https://api.fenvivoapp.com/v4/routes";
+                customizeEndpoint.Text = customizeEndpoint.Text.Replace("http://", "https://");
 
                 Globals.Disable_https = false;
             }
+            Globals.customize_endpoint = customizeEndpoint.Text;
         }
 
         private void CheckBox_Checked_1(object sender, RoutedEventArgs e)
