@@ -129,11 +129,9 @@ namespace ArcGIS.Desktop.Core.Geoprocessing
     [Flags]
     public enum GPExecuteToolFlags
     {
-        None = 0,
         AddOutputsToMap = 1,
         AddToHistory = 2,
-        RefreshProjectItems = 4,
-        Default = AddOutputsToMap | AddToHistory | RefreshProjectItems
+        Default = AddOutputsToMap | AddToHistory
     }
 
     public interface IGPResult

@@ -54,8 +54,8 @@ namespace ArcGIS.Core.Geometry
 
     public class ProjectionTransformation
     {
-        public SpatialReference InputSpatialReference { get; private set; }
-        public SpatialReference OutputSpatialReference { get; private set; }
+        internal SpatialReference InputSpatialReference { get; private set; }
+        internal SpatialReference OutputSpatialReference { get; private set; }
 
         public static ProjectionTransformation Create(SpatialReference input, SpatialReference output)
         {
