@@ -9,6 +9,7 @@ using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework;
 using ArcGIS.Desktop.Mapping;
+using Newtonsoft.Json.Linq;
 
 namespace GarviNo.Example
 {
@@ -42,7 +43,10 @@ namespace GarviNo.Example
             foreach (FeatureLayer layer in MapView.Active.Map.GetLayersAsFlattenedList().OfType<FeatureLayer>())
             {
                 string geometry = string.Join("/", layer.Features.Select(f => (string)f["geometry"]["type"]).Distinct());
-                Console.WriteLine("Layer " + layer.Name + ": " + geometry + ", " + layer.Features.Count + " features, " + Describe(layer.GetRenderer()));
+                var points = layer.Features.SelectMany(f => ((JContainer)f["geometry"]["coordinates"]).DescendantsAndSelf().OfType<JArray>().Where(a => a.First.Type != JTokenType.Array)).ToList();
+                string extent = string.Format(CultureInfo.InvariantCulture, "lng {0:0.####}..{1:0.####}, lat {2:0.####}..{3:0.####}",
+                    points.Min(p => (double)p[0]), points.Max(p => (double)p[0]), points.Min(p => (double)p[1]), points.Max(p => (double)p[1]));
+                Console.WriteLine("Layer " + layer.Name + ": " + geometry + ", " + layer.Features.Count + " features within " + extent + ", " + Describe(layer.GetRenderer()));
             }
             CatalogPane catalog = Project.GetCatalogPane(true);
             if (catalog.SelectedItem != null)
