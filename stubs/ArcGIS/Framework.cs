@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using ArcGIS.Core.Geometry;
