@@ -58,10 +58,14 @@ namespace GarviNo
                 // The configured time is taken as wall-clock time in the chosen zone, and that
                 // zone's offset at that moment is attached. For example, 09:00 in a zone at +01:00
                 // becomes 09:00 +01:00. The global is overwritten with this offset string, so a
-                // later call parses the stored string again.
-                DateTime depDateTime = DateTime.SpecifyKind(Convert.ToDateTime(Globals.depature_departure_time), DateTimeKind.Unspecified);
-                var depDateTimeOffset = new DateTimeOffset(depDateTime, Globals.depature_time_zone.GetUtcOffset(depDateTime));
-                Globals.depature_departure_time = depDateTimeOffset.ToString();           
+                // later call parses the stored string again and keeps its 09:00. The "now"
+                // sentinel is left as it is.
+                if (Globals.depature_departure_time != "0000-00-00")
+                {
+                    DateTime depDateTime = DateTime.SpecifyKind(DateTimeOffset.Parse(Globals.depature_departure_time).DateTime, DateTimeKind.Unspecified);
+                    var depDateTimeOffset = new DateTimeOffset(depDateTime, Globals.depature_time_zone.GetUtcOffset(depDateTime));
+                    Globals.depature_departure_time = depDateTimeOffset.ToString();
+                }
 
                 if (Globals.searches_type == "Leaving")
                 {
@@ -165,9 +169,12 @@ namespace GarviNo
         {
             try
             {
-                DateTime depDateTime = DateTime.SpecifyKind(Convert.ToDateTime(QTFilterGlobals.ArrivalTime), DateTimeKind.Unspecified);
-                var depDateTimeOffset = new DateTimeOffset(depDateTime, QTFilterGlobals.Time_zone.GetUtcOffset(depDateTime));
-                QTFilterGlobals.ArrivalTime = depDateTimeOffset.ToString();
+                if (QTFilterGlobals.ArrivalTime != "0000-00-00")
+                {
+                    DateTime depDateTime = DateTime.SpecifyKind(DateTimeOffset.Parse(QTFilterGlobals.ArrivalTime).DateTime, DateTimeKind.Unspecified);
+                    var depDateTimeOffset = new DateTimeOffset(depDateTime, QTFilterGlobals.Time_zone.GetUtcOffset(depDateTime));
+                    QTFilterGlobals.ArrivalTime = depDateTimeOffset.ToString();
+                }
                 // "Leaving" makes pointObject the departure. Any other value builds an arrival
                 // search with the location roles reversed.
                 if (QTFilterGlobals.Searches_type == "Leaving")
@@ -230,9 +237,12 @@ namespace GarviNo
         {
             try
             {
-                DateTime depDateTime = DateTime.SpecifyKind(Convert.ToDateTime(Globals.Route_depature_departure_time), DateTimeKind.Unspecified);
-                var depDateTimeOffset = new DateTimeOffset(depDateTime, Globals.Route_depature_time_zone.GetUtcOffset(depDateTime));
-                Globals.Route_depature_departure_time = depDateTimeOffset.ToString();
+                if (Globals.Route_depature_departure_time != "0000-00-00")
+                {
+                    DateTime depDateTime = DateTime.SpecifyKind(DateTimeOffset.Parse(Globals.Route_depature_departure_time).DateTime, DateTimeKind.Unspecified);
+                    var depDateTimeOffset = new DateTimeOffset(depDateTime, Globals.Route_depature_time_zone.GetUtcOffset(depDateTime));
+                    Globals.Route_depature_departure_time = depDateTimeOffset.ToString();
+                }
 
                 // The time is resolved once before branching, because both directions use it.
                 DateTimeOffset dtoffset = (Globals.Route_depature_departure_time == "0000-00-00") ? DateTimeOffset.Now : DateTimeOffset.Parse(Globals.Route_depature_departure_time);

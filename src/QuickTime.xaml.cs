@@ -19,7 +19,7 @@ namespace GarviNo
         public QuickTime()
         {
             InitializeComponent();
-            datetimepicker.Value = Convert.ToDateTime(Globals.depature_departure_time);
+            datetimepicker.Value = DateTimeOffset.Parse(Globals.depature_departure_time).DateTime;
 
             ReadOnlyCollection<TimeZoneInfo> timeZoneCollection = TimeZoneInfo.GetSystemTimeZones();
             DataContext = timeZoneCollection;

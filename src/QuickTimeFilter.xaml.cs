@@ -18,7 +18,7 @@ namespace GarviNo
         public QuickTimeFilter()
         {
             InitializeComponent();
-            datetimepicker.Value = Convert.ToDateTime(QTFilterGlobals.ArrivalTime);
+            datetimepicker.Value = DateTimeOffset.Parse(QTFilterGlobals.ArrivalTime).DateTime;
 
             ReadOnlyCollection<TimeZoneInfo> timeZoneCollection = TimeZoneInfo.GetSystemTimeZones();
             DataContext = timeZoneCollection;

@@ -106,15 +106,19 @@ namespace GarviNo
                     ptlat = ((MapPoint)geometry).Y;
                 }
                 
-                // Attach the selected time zone's UTC offset to the departure time
-                DateTime departureDateTime = DateTime.SpecifyKind(Convert.ToDateTime(Globals.depature_departure_time), DateTimeKind.Unspecified);
-                var dto = new DateTimeOffset(departureDateTime, Globals.depature_time_zone.GetUtcOffset(departureDateTime));
-                // Overwrites the stored departure time with the offset-qualified string, so the
-                // next sketch starts from this value rather than the one entered in settings.
-                Globals.depature_departure_time = dto.ToString();
+                // Attach the selected time zone's UTC offset to the departure time, unless it is
+                // "0000-00-00", which stands for "now"
+                if (Globals.depature_departure_time != "0000-00-00")
+                {
+                    DateTime departureDateTime = DateTime.SpecifyKind(DateTimeOffset.Parse(Globals.depature_departure_time).DateTime, DateTimeKind.Unspecified);
+                    var dto = new DateTimeOffset(departureDateTime, Globals.depature_time_zone.GetUtcOffset(departureDateTime));
+                    // Overwrites the stored departure time with the offset-qualified string, so the
+                    // next sketch starts from this value, its wall-clock time kept as it stands.
+                    Globals.depature_departure_time = dto.ToString();
+                }
 
-                // "0000-00-00" stands for "now"; any other stored value must parse as a date and
-                // time or DateTimeOffset.Parse throws.
+                // Any stored value other than "now" must parse as a date and time or
+                // DateTimeOffset.Parse throws.
                 DateTimeOffset timeNow = Globals.depature_departure_time == "0000-00-00" ? DateTimeOffset.Now : DateTimeOffset.Parse(Globals.depature_departure_time);
 
                 // Only the first element of each one-item list is kept, so each search holds

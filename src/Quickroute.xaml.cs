@@ -36,9 +36,9 @@ namespace GarviNo
             InitializeComponent();
             routePoint = new List<MapPoint>();
 
-            // Convert.ToDateTime throws if the stored departure time is not parseable in the
-            // current culture.
-            datetimepicker.Value = Convert.ToDateTime(Globals.Route_depature_departure_time);
+            // DateTimeOffset.Parse throws if the stored departure time is not parseable in the
+            // current culture. A stored offset is kept as wall-clock time, not moved to local time.
+            datetimepicker.Value = DateTimeOffset.Parse(Globals.Route_depature_departure_time).DateTime;
             this.rootclass = new rootclass();
 
             ReadOnlyCollection<TimeZoneInfo> timeZoneCollection = TimeZoneInfo.GetSystemTimeZones();
@@ -85,12 +85,12 @@ namespace GarviNo
 
         private void UpDownBase_OnValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            DateTime timeValue = datetimepicker.Value.Value;
-            // A year of 1 means the picker holds DateTime.MinValue. In that case the stored
-            // departure time is restored instead of saved. A null Value throws on .Value.
+            DateTime timeValue = datetimepicker.Value.GetValueOrDefault();
+            // A year of 1 means the picker holds DateTime.MinValue or was cleared. In that case
+            // the stored departure time is restored instead of saved.
             if (timeValue.Year.ToString() == "1")
             {
-                datetimepicker.Value = Convert.ToDateTime(Globals.Route_depature_departure_time);
+                datetimepicker.Value = DateTimeOffset.Parse(Globals.Route_depature_departure_time).DateTime;
             }
             Globals.Route_depature_departure_time = datetimepicker.Value.ToString();
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using ArcGIS.Core.Geometry;
 using ArcGIS.Desktop.Core;
@@ -31,6 +32,23 @@ namespace GarviNo.Tests
             Assert.Equal("Polygon", (string)degrees.Features[0]["geometry"]["type"]);
             AssertAreaAround(degrees, -0.1281, 51.508);
             AssertAreaAround(AddIn.NewLayers(() => Sketch(-14259.9, 6711542.5, 3857)).Single(), -0.1281, 51.508);
+        }
+
+        [Fact]
+        public void TimeMapClicksKeepTheDepartureTimeInTheChosenZoneOrTakeNow()
+        {
+            AddIn.Start("key");
+            DateTime nine = new DateTime(2026, 12, 14, 9, 0, 0);
+            TimeSpan offset = TimeSpan.FromHours(TimeZoneInfo.Local.GetUtcOffset(nine) == TimeSpan.FromHours(5) ? 2 : 5);
+            Globals.depature_time_zone = TimeZoneInfo.CreateCustomTimeZone("GarviNo test", offset, "GarviNo test", "GarviNo test");
+            Globals.depature_departure_time = nine.ToString();
+            Sketch(-0.1281, 51.508, 4326);
+            Sketch(-0.1281, 51.508, 4326);
+            Assert.Equal(new DateTimeOffset(nine, offset).ToString("o"), DateTimeOffset.Parse(Globals.depature_departure_time).ToString("o"));
+
+            Globals.depature_departure_time = "0000-00-00";
+            AssertAreaAround(AddIn.NewLayers(() => Sketch(-0.1281, 51.508, 4326)).Single(), -0.1281, 51.508);
+            Globals.depature_departure_time = DateTime.UtcNow.ToString();
         }
 
         [Fact]
