@@ -41,7 +41,7 @@ namespace GarviNo
                 List<List<List<double[]>>> coords = new List<List<List<double[]>>>();
                 // Map, layer and geoprocessing calls must run on the MCT, so the conversion work
                 // runs inside QueuedTask.Run with the progressor shown.
-                await QueuedTask.Run(() =>
+                await QueuedTask.Run(async () =>
                 {
                     for (var i = 0; i < json_Geom.Count; i++)
                     {
@@ -92,7 +92,7 @@ namespace GarviNo
                     // JSON To Features turns the temporary GeoJSON into a feature class in the
                     // default geodatabase. The layer is then looked up on the active map by the
                     // same generated name.
-                    Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", parameters, null, null, null, GPExecuteToolFlags.Default);
+                    await Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", parameters, null, null, null, GPExecuteToolFlags.Default);
                     var activeMap = MapView.Active.Map;
                     // FirstOrDefault returns null when no layer has this name. In that case the
                     // renderer calls below throw, and the catch shows the exception message.
@@ -130,7 +130,7 @@ namespace GarviNo
             {
                 // The task is not awaited, so exceptions thrown inside it do not reach the catch
                 // below.
-                QueuedTask.Run(() =>
+                QueuedTask.Run(async () =>
                 {
                     featureObjectClass = new FeatureObjectClass();
                     featureObjectClass.type = "FeatureCollection";
@@ -234,7 +234,7 @@ namespace GarviNo
 
                     string featureClassPath = Project.Current.DefaultGeodatabasePath + @"\" + fileName;
                     var parameters = Geoprocessing.MakeValueArray(jsonFilePath, featureClassPath);
-                    Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", parameters, null, null, null, GPExecuteToolFlags.Default);
+                    await Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", parameters, null, null, null, GPExecuteToolFlags.Default);
                     FeatureLayer featureLayer = MapView.Active.Map.GetLayersAsFlattenedList().OfType<FeatureLayer>().FirstOrDefault(l => l.Name == fileName);
 
                     //Calculate the render
@@ -260,7 +260,7 @@ namespace GarviNo
             List<object> unreachable = result.results[0].unreachable;
             try
             {
-                QueuedTask.Run(() =>
+                QueuedTask.Run(async () =>
                 {
                     featureObjectClass = new FeatureObjectClass();
                     featureObjectClass.type = "FeatureCollection";
@@ -336,7 +336,7 @@ namespace GarviNo
 
                     string featureClassPath = Project.Current.DefaultGeodatabasePath + @"\" + fileName;
                     var parameters = Geoprocessing.MakeValueArray(jsonFilePath, featureClassPath);
-                    Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", parameters, null, null, null, GPExecuteToolFlags.Default);
+                    await Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", parameters, null, null, null, GPExecuteToolFlags.Default);
                     FeatureLayer featureLayer = MapView.Active.Map.GetLayersAsFlattenedList().OfType<FeatureLayer>().FirstOrDefault(l => l.Name == fileName);
 
                     //Calculate the render

@@ -241,7 +241,7 @@ namespace GarviNo
             return result;
         }
 
-        private void LoadResult(string jsonResult)
+        private async void LoadResult(string jsonResult)
         {
             try
             {
@@ -299,7 +299,7 @@ namespace GarviNo
                 var args = Geoprocessing.MakeValueArray(filepath, Project.Current.DefaultGeodatabasePath + @"\" + datasetName);
                 // AddOutputsToMap puts the new feature class on the active map; AddToHistory
                 // records the run in the project's geoprocessing history.
-                var geoPro = Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", args, null, null, null, GPExecuteToolFlags.AddOutputsToMap | GPExecuteToolFlags.AddToHistory);
+                var geoPro = await Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", args, null, null, null, GPExecuteToolFlags.AddOutputsToMap | GPExecuteToolFlags.AddToHistory);
 
                 //Temporary JSON file is no longer necesssary.
                 if (File.Exists(filepath)) File.Delete(filepath);

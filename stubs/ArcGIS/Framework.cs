@@ -157,5 +157,10 @@ namespace ArcGIS.Desktop.Framework.Threading.Tasks
         {
             return Run(() => { action(); return true; }, progressor);
         }
+
+        public static Task Run(Func<Task> function, Progressor progressor = null)
+        {
+            return function();
+        }
     }
 }
