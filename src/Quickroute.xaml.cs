@@ -50,7 +50,7 @@ namespace GarviNo
             foreach (System.Windows.Controls.ComboBoxItem comboBoxItem in type.Items)
             {
                 string transportation_type = comboBoxItem.Content.ToString();
-                if (transportation_type == Globals.Route_depature_transportation_type)
+                if (transportation_type.Replace(" ", "_").ToLower() == Globals.Route_depature_transportation_type)
                 {
                     type.SelectedValue = comboBoxItem;
                     break;
@@ -189,7 +189,7 @@ namespace GarviNo
                         error_title,
                         ex1.ToString()
                 }));
-                DialogManager.ShowMessageBox(error_title, SearchText.Text, MessageBoxButton.OK, MessageBoxImage.Question);
+                DialogManager.ShowMessageBox(error_title, location, MessageBoxButton.OK, MessageBoxImage.Question);
             }
             return null;
         }
@@ -200,7 +200,7 @@ namespace GarviNo
             await QueuedTask.Run(() =>
             {
                 SpatialReference spatialReference = SpatialReferenceBuilder.CreateSpatialReference(4326);
-                string api = Globals.GeocodingUrl + Location;
+                string api = Globals.GeocodingUrl + HttpUtility.UrlEncode(Location);
                 QTParseRequest qtParseRequest = new QTParseRequest();
                 GGeocodingFeatureClass gGeocodingFeatureClass = JsonConvert.DeserializeObject<GGeocodingFeatureClass>(qtParseRequest.ParseHttpGetRequest(api));
 
@@ -276,7 +276,7 @@ namespace GarviNo
         {
 
         }
-        private void LoadGeocodingResults(object sender, RoutedEventArgs e)
+        private async void LoadGeocodingResults(object sender, RoutedEventArgs e)
         {
             string location = SearchText.Text;
             string searches = Searches.Text;
@@ -286,9 +286,9 @@ namespace GarviNo
             {
                 try
                 {
-                    // The task is not awaited, so exceptions inside it never reach this catch
-                    // block. A null point list from a failed geocode is passed on to LoadResults.
-                    QueuedTask.Run(async () =>
+                    // A null point list from a failed geocode is passed on to LoadResults, which
+                    // throws, and this catch shows the error.
+                    await QueuedTask.Run(async () =>
                     {
                         QuickRoute_Enable _quickRouteEnable = new QuickRoute_Enable();
                         var routePoint = await this.GetPointFromAddress(searches, location);
