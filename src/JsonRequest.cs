@@ -275,7 +275,7 @@ namespace GarviNo
                         arrivalLocation.Add(locationType);
 
                     }
-                    rootclass.locations.Add(new Locations() { id = locationType, coords = new List<latLong>() { new latLong() { lat = ptlat, lng = ptlng } }.ToArray()[0] });
+                    rootclass.locations.Add(new Locations() { id = locationType, coords = new latLong() { lat = ptlat, lng = ptlng } });
                 }
                 else
                 {
@@ -286,7 +286,7 @@ namespace GarviNo
                         arrivalLocation.Add(locationType);
 
                     }
-                    rootclass.locations.Add(new Locations() { id = locationType, coords = new List<latLong>() { new latLong() { lat = ptlat, lng = ptlng } }.ToArray()[0] });
+                    rootclass.locations.Add(new Locations() { id = locationType, coords = new latLong() { lat = ptlat, lng = ptlng } });
 
                 }
                 // The request is sent once exactly two points are held. The state is then reset so
@@ -344,7 +344,7 @@ namespace GarviNo
             {
                 double lng = mapPointList[i].X;
                 double lat = mapPointList[i].Y;
-                rootclass.locations.Add(new Locations() { id = locationTpe[i], coords = new List<latLong>() { new latLong() { lat = lat, lng = lng } }.ToArray()[0] });
+                rootclass.locations.Add(new Locations() { id = locationTpe[i], coords = new latLong() { lat = lat, lng = lng } });
             }
             try
             {

@@ -77,8 +77,8 @@ namespace GarviNo
                     new departure_Items
                     {
                         id = Globals.depature_id,
-                        coords = new List<latLong>() { new latLong(){lat = ptlat, lng = ptlng }}.ToArray()[0],
-                        transportation = new List<types>() { new types(){ type = Globals.depature_transportation_type.Replace(" ", "_").ToLower() } }.ToArray()[0],
+                        coords = new latLong(){lat = ptlat, lng = ptlng },
+                        transportation = new types(){ type = Globals.depature_transportation_type.Replace(" ", "_").ToLower() },
                         departure_time = dtoffset.ToString("o"),
                         fenvivo = Globals.depature_fenvivo
                     }
@@ -93,11 +93,11 @@ namespace GarviNo
                     new arrival_item
                     {
                         id = "public transport to Trafalgar Square",
-                        coords = new List<latLong>() { new latLong() { lat = ptlat, lng = ptlng } }.ToArray()[0],
-                        transportation = new List<types>() { new types() { type = Globals.depature_transportation_type.Replace(" ", "_").ToLower() } }.ToArray()[0],
+                        coords = new latLong() { lat = ptlat, lng = ptlng },
+                        transportation = new types() { type = Globals.depature_transportation_type.Replace(" ", "_").ToLower() },
                         arrival_time = dtoffset.ToString("o"),
                         fenvivo = Globals.depature_fenvivo,
-                        range = new List<ranges>() { new ranges() { enabled = true, width = 3600 } }.ToArray()[0]
+                        range = new ranges() { enabled = true, width = 3600 }
                     }
                 };
                 }
@@ -187,10 +187,10 @@ namespace GarviNo
                             id = QTFilterGlobals.Id,
                             departure_location_id = "pointObject",
                             arrival_location_ids = arrivalLocation,
-                            transportation = new List<types>() { new types() { type = QTFilterGlobals.Transportation_type.Replace(" ", "_").ToLower() } }.ToArray()[0],
+                            transportation = new types() { type = QTFilterGlobals.Transportation_type.Replace(" ", "_").ToLower() },
                             departure_time = dtoffset.ToString("o"),
                             fenvivo = QTFilterGlobals.Fenvivo,
-                            range = new List<ranges>() { new ranges() { enabled = true, max_results = QTFilterGlobals.max_results, width = 3600 } }.ToArray()[0],
+                            range = new ranges() { enabled = true, max_results = QTFilterGlobals.max_results, width = 3600 },
                             properties = SearchProperties.ToList()
                         }
                     };
@@ -205,10 +205,10 @@ namespace GarviNo
                              id = "public transport to Trafalgar Square",
                              departure_location_ids = arrivalLocation,
                              arrival_location_id = "pointObject",
-                             transportation = new List<types>() { new types() { type = QTFilterGlobals.Transportation_type.Replace(" ", "_").ToLower() } }.ToArray()[0],
+                             transportation = new types() { type = QTFilterGlobals.Transportation_type.Replace(" ", "_").ToLower() },
                              arrival_time = dtoffset.ToString("o"),
                              fenvivo = QTFilterGlobals.Fenvivo,
-                             range = new List<ranges>() { new ranges() { enabled = true, max_results = QTFilterGlobals.max_results, width = 3600 } }.ToArray()[0],
+                             range = new ranges() { enabled = true, max_results = QTFilterGlobals.max_results, width = 3600 },
                              properties = SearchProperties.ToList()
                         }
                     };
@@ -256,10 +256,10 @@ namespace GarviNo
                             id = Globals.Route_Id,
                             departure_location_id = "source",
                             arrival_location_ids = arrivalLocation,
-                            transportation = new List<types>() { new types() { type = Globals.Route_depature_transportation_type } }.ToArray()[0],
+                            transportation = new types() { type = Globals.Route_depature_transportation_type },
                             departure_time = dtoffset.ToString("o"),
                             fenvivo = Globals.Route_depature_fenvivo,
-                            range = new List<ranges>() { new ranges() { enabled = true, max_results = Globals.max_results, width = 3600 } }.ToArray()[0],
+                            range = new ranges() { enabled = true, max_results = Globals.max_results, width = 3600 },
                             properties = SearchProperties.ToList() 
                         }
                     };
@@ -273,10 +273,10 @@ namespace GarviNo
                              id = Globals.arrival_id,
                              departure_location_ids = arrivalLocation,
                              arrival_location_id = "destination",
-                             transportation = new List<types>() { new types() { type = Globals.Route_depature_transportation_type } }.ToArray()[0],
+                             transportation = new types() { type = Globals.Route_depature_transportation_type },
                              arrival_time = dtoffset.ToString("o"),
                              fenvivo = Globals.Route_depature_fenvivo,
-                             range = new List<ranges>() { new ranges() { enabled = true, max_results = Globals.max_results, width = 3600 } }.ToArray()[0],
+                             range = new ranges() { enabled = true, max_results = Globals.max_results, width = 3600 },
                              properties = SearchProperties.ToList() 
                         }
                     };

@@ -164,19 +164,16 @@ namespace GarviNo
                                     // fenvivo comes from the first properties entry of the
                                     // matched location. properties must not be empty.
                                     geom.Add("fenvivo", responseLoc.properties[0].fenvivo);
-                                    List<geometry> pg = new List<geometry>();
-                                    geometry tg;
-                                    tg = new geometry()
+                                    geometry point = new geometry()
                                     {
                                         type = "Point",
                                         coordinates = array
                                     };
-                                    pg.Add(tg);
 
                                     features features = new features();
                                     features.type = "Feature";
                                     features.id = location.id;
-                                    features.geometry = pg.ToArray()[0];
+                                    features.geometry = point;
                                     features.properties = geom;
                                     featureObjectClass.features.Add(features);
                                 }
@@ -204,19 +201,16 @@ namespace GarviNo
                                 // Unreachable points get fenvivo 0 and reachable 0, and these are
                                 // the values the filter renderer can separate on.
                                 geom.Add("fenvivo", 0);
-                                List<geometry> pg = new List<geometry>();
-                                geometry tg;
-                                tg = new geometry()
+                                geometry point = new geometry()
                                 {
                                     type = "Point",
                                     coordinates = array
                                 };
-                                pg.Add(tg);
 
                                 features features = new features();
                                 features.type = "Feature";
                                 features.id = location.id;
-                                features.geometry = pg.ToArray()[0];
+                                features.geometry = point;
                                 features.properties = geom;
                                 featureObjectClass.features.Add(features);
                             }
@@ -304,21 +298,18 @@ namespace GarviNo
                                     array2[1] = coord.lat;
                                     coordinates.Add(array2);
                                 }
-                                List<QRgeometry> pg = new List<QRgeometry>();
-                                QRgeometry tg;
-                                tg = new QRgeometry()
+                                QRgeometry line = new QRgeometry()
                                 {
                                     type = "LineString",
                                     coordinates = coordinates
                                 };
-                                pg.Add(tg);
 
                                 features features = new features();
                                 features.type = "Feature";
                                 // The feature id is the destination's id, so copies of a part
                                 // differ only by this value.
                                 features.id = location.id;
-                                features.geometry = pg.ToArray()[0];
+                                features.geometry = line;
                                 features.properties = geom;
                                 featureObjectClass.features.Add(features);
                             }

@@ -121,26 +121,20 @@ namespace GarviNo
                 // DateTimeOffset.Parse throws.
                 DateTimeOffset timeNow = Globals.depature_departure_time == "0000-00-00" ? DateTimeOffset.Now : DateTimeOffset.Parse(Globals.depature_departure_time);
 
-                // Only the first element of each one-item list is kept, so each search holds
-                // exactly one coordinate and one transportation type.
                 rootclass.departure_searches = new List<departure_Items>()
                  {
                  new departure_Items()
                  {
                  id = Globals.depature_id,
-                 coords = new List<latLong>{
-                        new latLong()
+                 coords = new latLong()
                         {
                         lat = ptlat,
                         lng = ptlng,
-                        }
-                    }.ToArray()[0],
-                transportation = new List<types>{
-                        new types()
+                        },
+                transportation = new types()
                         {
                             type = Globals.depature_transportation_type,
-                        }
-                    }.ToArray()[0],
+                        },
                 departure_time = timeNow.ToString("o") ,
                 fenvivo = Globals.depature_fenvivo
                  }
@@ -152,28 +146,22 @@ namespace GarviNo
                         new arrival_item()
                         {
                             id = "public transport to Trafalgar Square",
-                            coords = new List<latLong>(){
-                                new latLong()
+                            coords = new latLong()
                                 {
                                     lat = ptlat,
                                     lng = ptlng,
-                                }
-                            }.ToArray()[0],
-                            transportation = new List<types>(){
-                                new types()
+                                },
+                            transportation = new types()
                                 {
                                     type = "public_transport",
-                                }
-                            }.ToArray()[0],
+                                },
                             arrival_time = timeNow.ToString("o"),
                             fenvivo = 900 ,
-                            range = new List<ranges>(){
-                                    new ranges()
+                            range = new ranges()
                                     {
                                         enabled = true,
                                         width = 3600,
-                                    }
-                                }.ToArray()[0],
+                                    },
                         }
                     };
                 string TTresult = PostRequest(string.Format(Globals.customize_endpoint + Globals.Url, 3345, "1V34858493"), JsonConvert.SerializeObject(rootclass));
