@@ -249,7 +249,7 @@ namespace GarviNo
                 // projects to about 10 degrees.
                 if(!ValidateLatLng(lngValue, latValue))
                 {
-                    Geometry projectPoint = GeometryEngine.Instance.ProjectEx((Geometry)(MapPoint)geometry, transformation);
+                    Geometry projectPoint = GeometryEngine.Instance.ProjectEx(geometry, transformation);
                     ptlng = ((MapPoint)projectPoint).X;
                     ptlat = ((MapPoint)projectPoint).Y;
                 }

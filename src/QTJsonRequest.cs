@@ -26,9 +26,7 @@ namespace GarviNo
         /// </summary>
         public async void CreateJsonRequest(MapPoint point)
         {
-            MapView currentview = MapView.Active;
             rootclass = new rootclass();
-            string ptx = point.X.ToString();
             string ptlngval = point.X.ToString();
             string ptlatval = point.Y.ToString();
             await QueuedTask.Run(() =>

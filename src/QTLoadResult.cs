@@ -1,5 +1,4 @@
 using ArcGIS.Core.CIM;
-using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Core.Geoprocessing;
 using ArcGIS.Desktop.Framework.Dialogs;
@@ -20,7 +19,6 @@ namespace GarviNo
     class QTLoadResult
     {
         private FeatureObjectClass featureObjectClass;
-        private LayerFactory layerfactory;
         ProgressorSource ps = new ProgressorSource("Please Wait...", false);
         public async void LoadResults(string jsonResult, string fname)
         {
@@ -36,7 +34,6 @@ namespace GarviNo
                     MessageBox.Show("No result found");
                     return;
                 }
-                var json_coords = deserealizedResult["results"][0]["shapes"][0]["holes"];
 
                 List<List<List<double[]>>> coords = new List<List<List<double[]>>>();
                 // Map, layer and geoprocessing calls must run on the MCT, so the conversion work

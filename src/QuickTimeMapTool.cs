@@ -234,7 +234,6 @@ namespace GarviNo
             try
             {
                 dynamic data = JObject.Parse(jsonResult);
-                dynamic results = new ExpandoObject();
 
 
                 // Only the outer shell of the first shape of the first result is used. Any holes
@@ -244,7 +243,6 @@ namespace GarviNo
 
                 QueuedTask.Run(() =>
                 {
-                    List<MapPoint> points = new List<MapPoint>();
                     for (int i = 0; i < geom.Count; i++)
                     {
                         // Longitude comes first, giving GeoJSON x,y order to match
@@ -287,7 +285,7 @@ namespace GarviNo
                 var args = Geoprocessing.MakeValueArray(filepath, Project.Current.DefaultGeodatabasePath + @"\" + datasetName);
                 // AddOutputsToMap puts the new feature class on the active map; AddToHistory
                 // records the run in the project's geoprocessing history.
-                var geoPro = await Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", args, null, null, null, GPExecuteToolFlags.AddOutputsToMap | GPExecuteToolFlags.AddToHistory);
+                await Geoprocessing.ExecuteToolAsync("JSONToFeatures_conversion", args, null, null, null, GPExecuteToolFlags.AddOutputsToMap | GPExecuteToolFlags.AddToHistory);
 
                 //Temporary JSON file is no longer necesssary.
                 if (File.Exists(filepath)) File.Delete(filepath);

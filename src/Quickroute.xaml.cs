@@ -207,8 +207,8 @@ namespace GarviNo
                 // The first feature is taken as the match. Its coordinates are read in [longitude,
                 // latitude] order. An empty result throws an index error, which is caught by the
                 // caller.
-                var lng = (double)gGeocodingFeatureClass.features[0].geometry.coordinates[0];
-                var lat = (double)gGeocodingFeatureClass.features[0].geometry.coordinates[1];
+                var lng = gGeocodingFeatureClass.features[0].geometry.coordinates[0];
+                var lat = gGeocodingFeatureClass.features[0].geometry.coordinates[1];
                 mp = MapPointBuilder.CreateMapPoint(lng, lat, spatialReference);
                 GeocodeUtils.UpdateMapOverlay(mp, mapView);
             });
@@ -234,7 +234,7 @@ namespace GarviNo
                 toLatitude = Convert.ToDouble(slat.Text);
                 toLongitude = Convert.ToDouble(slng.Text);
 
-                return (List<MapPoint>)await QueuedTask.Run(() =>
+                return await QueuedTask.Run(() =>
                 {
                     SpatialReference spatialReference = SpatialReferenceBuilder.CreateSpatialReference(4326);
                     MapPoint mp = MapPointBuilder.CreateMapPoint(fromLongitude, fromLatitude, spatialReference); // source Location

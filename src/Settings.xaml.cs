@@ -1,4 +1,3 @@
-using ArcGIS.Desktop.Catalog;
 using ArcGIS.Desktop.Core;
 using ArcGIS.Desktop.Framework.Contracts;
 using ArcGIS.Desktop.GeoProcessing;
@@ -36,7 +35,6 @@ namespace GarviNo
             AppId.Text = Globals.App_id;
             customizeEndpoint.Text = Globals.customize_endpoint;
             disableHttps.IsChecked = Globals.Disable_https;
-            var projectItems = ArcGIS.Desktop.Core.Project.Current.GetItems<GDBProjectItem>();
 
             Queries.Text = Globals.NoOfQueries.ToString();
             string path = Path.Combine(AddinAssemblyLocation(), "Python");
@@ -290,9 +288,7 @@ namespace GarviNo
             if (Globals.App_id != "" && Globals.Api_key != "")
             {
 
-                var resourceNames = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 
-                var fromFolder = System.Reflection.Assembly.GetExecutingAssembly().CodeBase;
 
                 string path = Path.Combine(AddinAssemblyLocation(), "Python", "GarviNo.tbx");
                 var folderToAdd = ArcGIS.Desktop.Core.ItemFactory.Instance.Create(path, ItemFactory.ItemType.PathItem);

@@ -1,4 +1,4 @@
-// Stand-in of ArcGIS.Desktop.Core, Catalog and Geoprocessing: the open project with its folders,
+// Stand-in of ArcGIS.Desktop.Core and Geoprocessing: the open project with its folders,
 // items and Catalog pane, and the one geoprocessing tool GarviNo runs, JSON To Features.
 using System;
 using System.Collections.Generic;
@@ -100,16 +100,6 @@ namespace ArcGIS.Desktop.Core
         public static CatalogPane GetCatalogPane(bool createIfNecessary)
         {
             return catalogPane;
-        }
-    }
-}
-
-namespace ArcGIS.Desktop.Catalog
-{
-    public class GDBProjectItem : ArcGIS.Desktop.Core.Item
-    {
-        internal GDBProjectItem(string path) : base(path)
-        {
         }
     }
 }

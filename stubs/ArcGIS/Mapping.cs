@@ -80,10 +80,6 @@ namespace ArcGIS.Desktop.Mapping
         public string Name { get; internal set; }
     }
 
-    public class LayerFactory
-    {
-    }
-
     public class FeatureLayer : Layer
     {
         private CIMRenderer renderer = new CIMSimpleRenderer();
