@@ -120,16 +120,16 @@ namespace GarviNo
                     // by type and time, for example "Leaving_30".
                     if (x != 0)
                     {
-                        QTParseRequest mtb = new QTParseRequest();
-                        string Results = mtb.ParseHttpRequest(rootclass, Globals.Url);
+                        QTParseRequest qtParseRequest = new QTParseRequest();
+                        string Results = qtParseRequest.ParseHttpRequest(rootclass, Globals.Url);
                         // An empty reply (service status 422) stops the remaining journey times
                         // from being sent.
                         if (Results == "")
                         {
                             break;
                         }
-                        QTLoadResult mtl = new QTLoadResult();
-                        mtl.LoadResults(Results, Globals.searches_type + "_" + x.ToString());
+                        QTLoadResult qtLoadResult = new QTLoadResult();
+                        qtLoadResult.LoadResults(Results, Globals.searches_type + "_" + x.ToString());
                     }
                 }
             }
@@ -211,13 +211,13 @@ namespace GarviNo
                         }
                     };
                 }
-                QTParseRequest mtb = new QTParseRequest();
-                string Results = mtb.ParseHttpRequest(rootclass, QTFilterGlobals.Url);
+                QTParseRequest qtParseRequest = new QTParseRequest();
+                string Results = qtParseRequest.ParseHttpRequest(rootclass, QTFilterGlobals.Url);
                 // An empty reply means the service rejected the search, and nothing is loaded.
                 if (Results != "")
                 {
-                    QTLoadResult mtl = new QTLoadResult();
-                    mtl.LoadFilterResult(Results, rootclass, geometryType);
+                    QTLoadResult qtLoadResult = new QTLoadResult();
+                    qtLoadResult.LoadFilterResult(Results, rootclass, geometryType);
                 }
             }
             catch (Exception)
@@ -283,12 +283,12 @@ namespace GarviNo
                 // in the time handling above reach the outer message.
                 try
                 {
-                    QTParseRequest mtb = new QTParseRequest();
-                    string Results = mtb.ParseHttpRequest(rootclass, Globals.Route_Url);
+                    QTParseRequest qtParseRequest = new QTParseRequest();
+                    string Results = qtParseRequest.ParseHttpRequest(rootclass, Globals.Route_Url);
                     if (Results != "")
                     {
-                        QTLoadResult mtl = new QTLoadResult();
-                        mtl.LoadRouteResult(Results, rootclass, geometryType);
+                        QTLoadResult qtLoadResult = new QTLoadResult();
+                        qtLoadResult.LoadRouteResult(Results, rootclass, geometryType);
                     }
                 }
                 catch (Exception)

@@ -94,14 +94,14 @@ namespace GarviNo
                     // FirstOrDefault returns null when no layer has this name. In that case the
                     // renderer calls below throw, and the catch shows the exception message.
                     FeatureLayer featureLayer = activeMap.GetLayersAsFlattenedList().OfType<FeatureLayer>().FirstOrDefault(l => l.Name == fileName);
-                    var holeSymbol = SymbolFactory.Instance.ConstructStroke(ColorFactory.Instance.CreateRGBColor(255, 0, 0, 100), 1.0, SimpleLineStyle.Solid);
+                    var outlineSymbol = SymbolFactory.Instance.ConstructStroke(ColorFactory.Instance.CreateRGBColor(255, 0, 0, 100), 1.0, SimpleLineStyle.Solid);
                     // The red fill has alpha 15 and the red outline has alpha 100, so a reachable
                     // area stays faintly see-through over the basemap.
-                    var _symbol = SymbolFactory.Instance.ConstructPolygonSymbol(ColorFactory.Instance.CreateRGBColor(255, 0, 0, 15), SimpleFillStyle.Solid, holeSymbol);
+                    var polygonSymbol = SymbolFactory.Instance.ConstructPolygonSymbol(ColorFactory.Instance.CreateRGBColor(255, 0, 0, 15), SimpleFillStyle.Solid, outlineSymbol);
                     // The cast assumes the new layer uses a simple renderer. With any other
                     // renderer, symbolrenderer is null.
                     var symbolrenderer = featureLayer.GetRenderer() as CIMSimpleRenderer;
-                    symbolrenderer.Symbol = _symbol.MakeSymbolReference();
+                    symbolrenderer.Symbol = polygonSymbol.MakeSymbolReference();
                     featureLayer.SetRenderer(symbolrenderer);
                     if (File.Exists(jsonFilePath))
                     {
@@ -153,14 +153,14 @@ namespace GarviNo
                             {
                                 if (responseLoc.id == location.id)
                                 {
-                                    IDictionary<string, object> geom = new ExpandoObject();
-                                    geom.Add("FID", fid);
-                                    geom.Add("id", fid);
-                                    geom.Add("name", location.id);
-                                    geom.Add("reachable", 1);
+                                    IDictionary<string, object> properties = new ExpandoObject();
+                                    properties.Add("FID", fid);
+                                    properties.Add("id", fid);
+                                    properties.Add("name", location.id);
+                                    properties.Add("reachable", 1);
                                     // fenvivo comes from the first properties entry of the
                                     // matched location. properties must not be empty.
-                                    geom.Add("fenvivo", responseLoc.properties[0].fenvivo);
+                                    properties.Add("fenvivo", responseLoc.properties[0].fenvivo);
                                     geometry point = new geometry()
                                     {
                                         type = "Point",
@@ -171,7 +171,7 @@ namespace GarviNo
                                     features.type = "Feature";
                                     features.id = location.id;
                                     features.geometry = point;
-                                    features.properties = geom;
+                                    features.properties = properties;
                                     featureObjectClass.features.Add(features);
                                 }
                             }
@@ -191,13 +191,13 @@ namespace GarviNo
                         {
                             if (unreach == location.id)
                             {
-                                IDictionary<string, object> geom = new ExpandoObject();
-                                geom.Add("FID", fid);
-                                geom.Add("name", location.id);
-                                geom.Add("reachable", 0);
+                                IDictionary<string, object> properties = new ExpandoObject();
+                                properties.Add("FID", fid);
+                                properties.Add("name", location.id);
+                                properties.Add("reachable", 0);
                                 // Unreachable points get fenvivo 0 and reachable 0, and these are
                                 // the values the filter renderer can separate on.
-                                geom.Add("fenvivo", 0);
+                                properties.Add("fenvivo", 0);
                                 geometry point = new geometry()
                                 {
                                     type = "Point",
@@ -208,7 +208,7 @@ namespace GarviNo
                                 features.type = "Feature";
                                 features.id = location.id;
                                 features.geometry = point;
-                                features.properties = geom;
+                                features.properties = properties;
                                 featureObjectClass.features.Add(features);
                             }
                         }
@@ -247,7 +247,7 @@ namespace GarviNo
             RootObjects result = JsonConvert.DeserializeObject<RootObjects>(JsonResult);
             // Route parts are read only from the first properties entry of the first location of
             // the first result. Each of these lists must be non-empty.
-            List<Part> responseLocation = result.results[0].locations[0].properties[0].route.parts;
+            List<Part> routeParts = result.results[0].locations[0].properties[0].route.parts;
             List<object> unreachable = result.results[0].unreachable;
             try
             {
@@ -268,26 +268,26 @@ namespace GarviNo
                             array[0] = location.coords.lng;
 
                             array[1] = location.coords.lat;
-                            foreach (var responseLoc in responseLocation)
+                            foreach (var part in routeParts)
                             {
-                                IDictionary<string, object> geom = new ExpandoObject();
+                                IDictionary<string, object> properties = new ExpandoObject();
                                 // FID and id come from the part's own id, not from the fid
                                 // counter, which is incremented but not read in this method.
-                                geom.Add("FID", responseLoc.id);
-                                geom.Add("id", responseLoc.id);
-                                geom.Add("type", responseLoc.type);
-                                geom.Add("mode", responseLoc.mode);
-                                geom.Add("directions", responseLoc.directions);
-                                geom.Add("direction", responseLoc.direction);
-                                geom.Add("road", responseLoc.road);
-                                geom.Add("fenvivo", responseLoc.fenvivo);
-                                geom.Add("turn", responseLoc.turn);
-                                geom.Add("distance", responseLoc.distance);
+                                properties.Add("FID", part.id);
+                                properties.Add("id", part.id);
+                                properties.Add("type", part.type);
+                                properties.Add("mode", part.mode);
+                                properties.Add("directions", part.directions);
+                                properties.Add("direction", part.direction);
+                                properties.Add("road", part.road);
+                                properties.Add("fenvivo", part.fenvivo);
+                                properties.Add("turn", part.turn);
+                                properties.Add("distance", part.distance);
                                 List<double[]> coordinates = new List<double[]>();
                                 // Each part becomes one LineString with its coordinates in [lng,
                                 // lat] order. A part with a single coordinate gives a degenerate
                                 // line.
-                                foreach (var coord in responseLoc.coords)
+                                foreach (var coord in part.coords)
                                 {
                                     double[] array2 = new double[2];
                                     array2[0] = coord.lng;
@@ -307,7 +307,7 @@ namespace GarviNo
                                 // differ only by this value.
                                 features.id = location.id;
                                 features.geometry = line;
-                                features.properties = geom;
+                                features.properties = properties;
                                 featureObjectClass.features.Add(features);
                             }
                         }

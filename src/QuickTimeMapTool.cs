@@ -165,12 +165,12 @@ namespace GarviNo
                         }
                     };
                 string TTresult = PostRequest(string.Format(Globals.customize_endpoint + Globals.Url, 3345, "1V34858493"), JsonConvert.SerializeObject(rootclass));
-                dynamic d = JObject.Parse(TTresult);
+                dynamic parseResponse = JObject.Parse(TTresult);
                 // A 422 reply carries a description field. It is shown to the user, and no layer
                 // is created for this click.
-                if (d.http_status == "422") {
+                if (parseResponse.http_status == "422") {
                     // Stop here and alert the user with the error description returned by the service
-                    MessageBox.Show(((JValue)d.description).Value.ToString());
+                    MessageBox.Show(((JValue)parseResponse.description).Value.ToString());
                     return true;
                 }
                 LoadResult(TTresult);
