@@ -149,11 +149,7 @@ namespace GarviNo
                 catch (Exception ex)
                 {
                     string error_title = @"Search Error";
-                    Trace.WriteLine(String.Format(@"{0}: {1}", new object[2]
-                    {
-                        error_title,
-                        ex.ToString()
-                    }));
+                    Trace.WriteLine(String.Format(@"{0}: {1}", error_title, ex.ToString()));
                     DialogManager.ShowMessageBox(error_title, ex.ToString(), MessageBoxButton.OK, MessageBoxImage.Question);
                 }
             }
@@ -184,11 +180,7 @@ namespace GarviNo
             catch (Exception ex1)
             {
                 string error_title = @"Search Error";
-                Trace.WriteLine(String.Format(@"{0}: {1}", new object[2]
-                {
-                        error_title,
-                        ex1.ToString()
-                }));
+                Trace.WriteLine(String.Format(@"{0}: {1}", error_title, ex1.ToString()));
                 DialogManager.ShowMessageBox(error_title, location, MessageBoxButton.OK, MessageBoxImage.Question);
             }
             return null;
@@ -253,11 +245,7 @@ namespace GarviNo
             catch (Exception ex)
             {
                 string error_title = @"Search Error";
-                Trace.WriteLine(String.Format(@"{0}: {1}", new object[2]
-                {
-                        error_title,
-                        ex.ToString()
-                }));
+                Trace.WriteLine(String.Format(@"{0}: {1}", error_title, ex.ToString()));
                 DialogManager.ShowMessageBox(error_title, ex.ToString(), MessageBoxButton.OK, MessageBoxImage.Question);
                 return null;
             }
@@ -299,11 +287,7 @@ namespace GarviNo
                 catch (Exception ex)
                 {
                     string error_title = @"Search Error";
-                    Trace.WriteLine(String.Format(@"{0}: {1}", new object[2]
-                    {
-                        error_title,
-                        ex.ToString()
-                    }));
+                    Trace.WriteLine(String.Format(@"{0}: {1}", error_title, ex.ToString()));
                     DialogManager.ShowMessageBox(error_title, ex.ToString(), MessageBoxButton.OK, MessageBoxImage.Question);
                 }
             }
@@ -326,11 +310,7 @@ namespace GarviNo
             catch (Exception ex)
             {
                 string error_title = @"Search Error";
-                Trace.WriteLine(String.Format(@"{0}: {1}", new object[2]
-                {
-                    error_title,
-                    ex.ToString()
-                }));
+                Trace.WriteLine(String.Format(@"{0}: {1}", error_title, ex.ToString()));
                 DialogManager.ShowMessageBox(error_title, ex.ToString(), MessageBoxButton.OK, MessageBoxImage.Question);
             }
         }
