@@ -288,8 +288,6 @@ namespace GarviNo
             if (Globals.App_id != "" && Globals.Api_key != "")
             {
 
-                
-
                 string path = Path.Combine(AddinAssemblyLocation(), "Python", "GarviNo.tbx");
                 var folderToAdd = ArcGIS.Desktop.Core.ItemFactory.Instance.Create(path, ItemFactory.ItemType.PathItem);
 
